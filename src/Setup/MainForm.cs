@@ -183,6 +183,7 @@ namespace Setup
             if (isSilentInstall )
             {                
                 string inputFullPath = (msgParameters == "-u") ? uninstallInputFullPath : setupInputFullPath;
+                msgValue = msgValue.Replace("<TARGET>", tagetpath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
                 CreateTxtFile(inputFullPath, msgValue);
                 
                 info.Arguments = "/s /f1" + inputFullPath;                
