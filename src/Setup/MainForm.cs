@@ -186,7 +186,7 @@ namespace Setup
                 msgValue = msgValue.Replace("<TARGET>", tagetpath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
                 CreateTxtFile(inputFullPath, msgValue);
                 
-                info.Arguments = "/s /f1" + inputFullPath;                
+                info.Arguments = "/s /f1\"" + inputFullPath + "\"";                
 
                 if (msgParameters == "-i")
                 {

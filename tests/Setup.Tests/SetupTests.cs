@@ -11,7 +11,7 @@ public class SetupTests : IDisposable
     const string Html5Point = "{CE07FCF2-147D-43F7-84F5-0264F8FBE5AE}";
     const string Sdk = "{82487A66-70E3-483B-BE5D-7B9D5AD8A775}";
 
-    readonly string temp = Directory.CreateTempSubdirectory().FullName;
+    readonly string temp = Directory.CreateTempSubdirectory("Setup ").FullName;
     string? programFiles;
 
     public void Dispose() => Directory.Delete(temp, true);
