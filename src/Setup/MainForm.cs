@@ -96,7 +96,7 @@ namespace Setup
 
             string msgParameters = string.Empty;
             bool isSilentInstall = false;
-            string tagetpath = string.Empty;
+            string targetPath = string.Empty;
             string username = string.Empty, company = string.Empty;
             
             string encPackage = Path.Combine(Path.GetDirectoryName(
@@ -126,9 +126,9 @@ namespace Setup
                     {
                         // Get installation directory
                         if (args.Length>1)
-                            tagetpath = args[1].Trim();
+                            targetPath = args[1].Trim();
 
-                        if (!CheckValidDirectory(tagetpath, ref tagetpath))
+                        if (!CheckValidDirectory(targetPath, ref targetPath))
                         {
                             Console.Write(HELPMSG + DRIVEMISSING);
                             ExitInstallation();
@@ -183,7 +183,7 @@ namespace Setup
             if (isSilentInstall )
             {                
                 string inputFullPath = (msgParameters == "-u") ? uninstallInputFullPath : setupInputFullPath;
-                msgValue = msgValue.Replace("<TARGET>", tagetpath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
+                msgValue = msgValue.Replace("<TARGET>", targetPath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
                 CreateTxtFile(inputFullPath, msgValue);
                 
                 info.Arguments = "/s /f1\"" + inputFullPath + "\"";                
