@@ -164,9 +164,9 @@ namespace Setup
                 isSilentInstall = true;
             }
 
-            string myfilename = GetProductName(encPackage);
+            string productName = GetProductName(encPackage);
             string msgValue = "";
-            if (myfilename == "HTML5PointSDK")
+            if (productName == "HTML5PointSDK")
             {
                 msgValue = (msgParameters=="-u") ? Properties.Resources.html5point_sdk_uninstall_iss
                                                 : Properties.Resources.html5point_sdk_setup_iss;
