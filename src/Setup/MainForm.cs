@@ -165,15 +165,15 @@ namespace Setup
             }
 
             string productName = GetProductName(encPackage);
-            string msgValue = "";
+            string responseFileText = "";
             if (productName == "HTML5PointSDK")
             {
-                msgValue = (msgParameters=="-u") ? Properties.Resources.html5point_sdk_uninstall_iss
+                responseFileText = (msgParameters=="-u") ? Properties.Resources.html5point_sdk_uninstall_iss
                                                 : Properties.Resources.html5point_sdk_setup_iss;
             }
             else
             {
-                msgValue = (msgParameters == "-u") ? Properties.Resources.html5point_uninstall_iss
+                responseFileText = (msgParameters == "-u") ? Properties.Resources.html5point_uninstall_iss
                                                 : Properties.Resources.html5point_setup_iss;
             }
 
@@ -183,8 +183,8 @@ namespace Setup
             if (isSilentInstall )
             {                
                 string inputFullPath = (msgParameters == "-u") ? uninstallInputFullPath : setupInputFullPath;
-                msgValue = msgValue.Replace("<TARGET>", targetPath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
-                CreateTxtFile(inputFullPath, msgValue);
+                responseFileText = responseFileText.Replace("<TARGET>", targetPath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
+                CreateTxtFile(inputFullPath, responseFileText);
                 
                 info.Arguments = "/s /f1\"" + inputFullPath + "\"";                
 
