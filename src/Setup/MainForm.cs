@@ -94,7 +94,7 @@ namespace Setup
             // Welcome message
             Console.WriteLine("\nSetup started. Please wait...");
 
-            string msgParameters = string.Empty;
+            string parameter = string.Empty;
             bool isSilentInstall = false;
             string targetPath = string.Empty;
             string username = string.Empty, company = string.Empty;
@@ -117,10 +117,10 @@ namespace Setup
             // Check for command line arguments
             if (args.Length != 0)
             {
-                msgParameters = args[0].Trim();
+                parameter = args[0].Trim();
 
                 // If silent installation
-                if (msgParameters == "-i")
+                if (parameter == "-i")
                 {
                     try
                     {
@@ -152,7 +152,7 @@ namespace Setup
                     
                 }
                 // If silent un-installation
-                else if (msgParameters == "-u")
+                else if (parameter == "-u")
                 {
                 }
                 else
@@ -168,12 +168,12 @@ namespace Setup
             string responseFileText = "";
             if (productName == "HTML5PointSDK")
             {
-                responseFileText = (msgParameters=="-u") ? Properties.Resources.html5point_sdk_uninstall_iss
+                responseFileText = (parameter=="-u") ? Properties.Resources.html5point_sdk_uninstall_iss
                                                 : Properties.Resources.html5point_sdk_setup_iss;
             }
             else
             {
-                responseFileText = (msgParameters == "-u") ? Properties.Resources.html5point_uninstall_iss
+                responseFileText = (parameter == "-u") ? Properties.Resources.html5point_uninstall_iss
                                                 : Properties.Resources.html5point_setup_iss;
             }
 
@@ -182,17 +182,17 @@ namespace Setup
 
             if (isSilentInstall )
             {                
-                string inputFullPath = (msgParameters == "-u") ? uninstallInputFullPath : setupInputFullPath;
+                string inputFullPath = (parameter == "-u") ? uninstallInputFullPath : setupInputFullPath;
                 responseFileText = responseFileText.Replace("<TARGET>", targetPath).Replace("<USERNAME>", username).Replace("<COMPANYNAME>", company);
                 CreateTxtFile(inputFullPath, responseFileText);
                 
                 info.Arguments = "/s /f1\"" + inputFullPath + "\"";                
 
-                if (msgParameters == "-i")
+                if (parameter == "-i")
                 {
                     Console.WriteLine(MSGINSTALLING);
                 }
-                else if (msgParameters == "-u")
+                else if (parameter == "-u")
                 {
                     Console.WriteLine(MSGUNINSTALLING);
                 }
@@ -206,7 +206,7 @@ namespace Setup
                 extractPackage.Start();
                 extractPackage.WaitForExit();
 
-                if (msgParameters == "-i")
+                if (parameter == "-i")
                 {
                     // Delete input file
                     if (File.Exists(setupInputFullPath))
@@ -214,7 +214,7 @@ namespace Setup
                         File.Delete(setupInputFullPath);
                     }
                 }
-                else if (msgParameters == "-u")
+                else if (parameter == "-u")
                 {
                     if (File.Exists(uninstallInputFullPath))
                     {
